@@ -1,0 +1,8 @@
+using System.Windows;
+namespace CanaillePlus {
+    /// <summary>
+    /// Logique d'interaction pour App.xaml
+    /// </summary>
+    public partial class App : Application {
+    }
+}
