@@ -22,7 +22,7 @@ namespace CanaillePlus.Tests
         }
 
         [Fact]
-        public void Download_writes_the_served_video_and_hands_on_rtmpdumps_lines()
+        public void Download_writes_the_served_video_hands_on_rtmpdumps_lines_and_keeps_it_on_Stop()
         {
             Emission emission = new EmissionManager(ParamsManager.GetSearchURL("Cuisine de Minuit")).GetEmissions().First();
             string outputFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".mp4");
@@ -37,6 +37,8 @@ namespace CanaillePlus.Tests
             manager.Start();
 
             Assert.True(ended.WaitOne(20000));
+            manager.p.WaitForExit();
+            manager.Stop();
             string served = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/rtmp/media/emission.flv");
             Assert.Equal(File.ReadAllBytes(served), File.ReadAllBytes(outputFile));
             Assert.Contains(lines, l => l.Contains("Download complete"));

@@ -87,17 +87,24 @@ namespace CanaillePlus.API.RtmpDump
         /// </summary>
         public void Stop()
         {
-            // After killing the process, _outputFile is always deleted. File.Delete does nothing
-            // if the file was never created.
+            // _outputFile is deleted unless rtmpdump has already exited with code 0, its finished
+            // download. File.Delete does nothing if the file was never created.
             if (p != null)
             {
+                bool complete = p.HasExited && p.ExitCode == 0;
                 // On coupe le processus
-                p.Kill();
+                if (!p.HasExited)
+                {
+                    p.Kill();
+                }
                 // On fini de lire le process actuel               
                 p.Close();
 
                 // On supprime le fichier qui s'est créé
-                File.Delete(_outputFile);
+                if (!complete)
+                {
+                    File.Delete(_outputFile);
+                }
             }
         }
 
