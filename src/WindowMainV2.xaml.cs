@@ -11,6 +11,7 @@ using Microsoft.Win32;
 using System.Collections;
 using System.Collections.Generic;
 using System.Windows.Input;
+using System.Globalization;
 
 namespace CanaillePlus
 {
@@ -184,8 +185,8 @@ namespace CanaillePlus
 
         /// <summary>
         /// Starts one download per selected row, using the quality chosen in cbxTypeDebit. Any
-        /// failure stops the current process and rethrows, so the remaining selected rows are not
-        /// processed.
+        /// failure stops the failing row's process, if it was started and not yet listed, and
+        /// rethrows, so the remaining selected rows are not processed.
         /// </summary>
         private void StartProcess()
         {
@@ -199,6 +200,7 @@ namespace CanaillePlus
                     // The quality strings are compared against the constants that LoadTypeDebit
                     // adds. Their order there (HD = 0, Haut = 1, Bas = 2) is what the index
                     // changes below depend on.
+                    quality:
                     if (this.cbxTypeDebit.SelectedValue.Equals(BAS_DEBIT))
                     {
                         if (String.IsNullOrEmpty(emission.UrlBasDebit))
@@ -216,8 +218,7 @@ namespace CanaillePlus
                             // Low quality is the last fallback, so a missing low-quality URL
                             // throws instead of falling back further.
                             this.cbxTypeDebit.SelectedIndex = 2;
-                            this.StartProcess();
-                            return;
+                            goto quality;
                         }
                         this.UpdateUI("'" + emission.ToString() + "'" + " est disponible en haut débit");
                         url = emission.UrlHautDebit;
@@ -227,12 +228,11 @@ namespace CanaillePlus
                         if (String.IsNullOrEmpty(emission.UrlHD))
                         {
                             this.UpdateUI("'" + emission.ToString() + "'" + " n'est pas disponible en MP4, vérification en haut debit");
-                            // Falling back moves the combo box down one entry and restarts the
-                            // loop over every selected row. The return ends this pass so the same
-                            // rows are not processed twice by the loop below.
+                            // Falling back moves the combo box down one entry and checks this row
+                            // again, so the rows already started are not started twice. The rows
+                            // after it keep the lower quality.
                             this.cbxTypeDebit.SelectedIndex = 1;
-                            this.StartProcess();
-                            return;
+                            goto quality;
                         }
                         this.UpdateUI("'" + emission.ToString() + "'" + " est disponible en MP4");
                         url = emission.UrlHD;
@@ -286,7 +286,7 @@ namespace CanaillePlus
                 }
                 catch (Exception ex)
                 {
-                    if (this.flvProcess != null)
+                    if (this.flvProcess != null && !this.flvProcessObjs.Contains(this.flvProcess))
                     {
                         this.flvProcess.Stop();
                     }
@@ -352,31 +352,32 @@ namespace CanaillePlus
 
                 if (e.Data.Contains("width"))
                 {
-                    // These lines are expected to hold the keyword followed by a number only. Any
-                    // other text makes int.Parse throw.
-                    currentEmission.Width = int.Parse(e.Data.Replace("width", ""));
+                    // rtmpdump writes these lines as "INFO:   width   320.00": the prefix and the
+                    // keyword are removed and the number is read with a dot.
+                    currentEmission.Width = (int)double.Parse(e.Data.Replace("INFO:", "").Replace("width", ""), CultureInfo.InvariantCulture);
                 }
                 if (e.Data.Contains("height"))
                 {
-                    currentEmission.Height = int.Parse(e.Data.Replace("height", ""));
+                    currentEmission.Height = (int)double.Parse(e.Data.Replace("INFO:", "").Replace("height", ""), CultureInfo.InvariantCulture);
                 }
                 if (e.Data.Contains("filesize") && !e.Data.Contains("ERROR"))
                 {
                     // The file size is reported in bytes and stored in whole megabytes using
                     // integer division, for example 157286400 / 1024 / 1024 = 150.
-                    currentEmission.Size = int.Parse(e.Data.Replace("filesize", "").Trim()) / 1024 / 1024;
+                    currentEmission.Size = (int)double.Parse(e.Data.Replace("INFO:", "").Replace("filesize", "").Trim(), CultureInfo.InvariantCulture) / 1024 / 1024;
                 }
 
                 if (e.Data.Contains("ERROR"))
                 {
                     // an error occured while downloading ... good luck !
                     this.Dispatcher.Invoke(new SetTextHandler(this.UpdateUI), e.Data);
-                    // remove process from array list
-                    cleanUpObjArray(currentEmission);
+                    // remove process from array list, on the UI thread that also changes it
+                    this.Dispatcher.Invoke(new Action<Emission>(this.cleanUpObjArray), currentEmission);
                 }
                 if (e.Data.Contains("Download complete"))
                 {
                     currentEmission.DownloadComplete = true;
+                    this.Dispatcher.Invoke(new Action<object>(this.flvProcessObjs.Remove), theProcess);
                     this.Dispatcher.Invoke(new SetTextHandler(this.UpdateUI), "Téléchargement de '" + currentEmission.ToString() + "' terminé :)");
                 }
 
@@ -589,7 +590,7 @@ namespace CanaillePlus
 
         /// <summary>
         /// This reads the percentage between the first "(" and the first "%". For example, "...
-        /// (12.5%)" gives "12,5", which parses to 12.5 under a comma-decimal culture. Values below
+        /// (12.5%)" gives 12.5, read with a dot whatever the culture. Values below
         /// 1 are raised to 1, so a started download never shows the 0 that means "not downloading".
         /// </summary>
         private double GetProgressValue(string m)
@@ -603,10 +604,7 @@ namespace CanaillePlus
                     int index2 = m.IndexOf("%");
 
                     string progress = m.Substring(index1 + 1, index2 - index1 - 1);
-                    // The dot is swapped for a comma because double.Parse uses the current
-                    // culture, and the interface text is French.
-                    progress = progress.Replace(".", ",");
-                    result = double.Parse(progress);
+                    result = double.Parse(progress, CultureInfo.InvariantCulture);
                     if (result < 1)
                     {
                         result = 1;
@@ -700,7 +698,7 @@ namespace CanaillePlus
             }
             else
             {
-                if (this.dataGrid.SelectedItems.Count >= 0)
+                if (this.dataGrid.SelectedItems.Count > 0)
                 {
                     this.EnabledButton(this.btnStart);
                 }
@@ -789,11 +787,11 @@ namespace CanaillePlus
             // is still empty.
             System.Windows.Clipboard.SetText(string.Empty);
             ContextMenu s = (ContextMenu)sender;
-            // Download from the context menu uses the same quality selection and fallback rules as
-            // the download button.
+            // Download from the context menu goes through the download button's handler: the same
+            // quality selection, fallback rules and error display.
             if (e.Source == this.DOWNLOAD)
             {
-                this.StartProcess();
+                this.btnStart_Click(sender, e);
                 return;
             }
             foreach (Emission emission in this.dataGrid.SelectedItems)
