@@ -26,10 +26,11 @@ namespace CanaillePlus
 
                 Uri oUri = new Uri(Properties.Resources.UrlFileInfo);
                 WebRequest oReq = WebRequest.Create(oUri);
-                WebResponse oResp = oReq.GetResponse();
-
-                oStmReader = new StreamReader(oResp.GetResponseStream());
-                _infoInFile = oStmReader.ReadToEnd();
+                using (WebResponse oResp = oReq.GetResponse())
+                {
+                    oStmReader = new StreamReader(oResp.GetResponseStream());
+                    _infoInFile = oStmReader.ReadToEnd();
+                }
 
                 versionInFile = GetVersionInFile();
                 versionInApp = TransformVersionToInt(Properties.Resources.Version);
