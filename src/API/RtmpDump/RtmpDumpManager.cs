@@ -63,8 +63,6 @@ namespace CanaillePlus.API.RtmpDump
 
         private void p_ErrorDataReceived(object sender, DataReceivedEventArgs e)
         {
-            string data = e.Data;
-
             // Raised on a thread-pool thread, so UI subscribers must marshal to the dispatcher.
             // e.Data is null when the stream ends.
             this.OnRaiseDataReceivedEvent(e);
@@ -125,7 +123,7 @@ namespace CanaillePlus.API.RtmpDump
 
             // Yields: <RtmpDumpCommand> -r  "<video url>" -o "<output>" --resume, with the
             // settings command placed before -r.
-            return commandDump + " -r " + " " + urlVideoWithQuote + " -o " + outputWithQuote + " --resume";
+            return commandDump + " -r " + ESPACE + urlVideoWithQuote + " -o " + outputWithQuote + " --resume";
         }
     }
 }
