@@ -190,11 +190,10 @@ namespace CanaillePlus
         /// </summary>
         private void StartProcess()
         {
-            foreach (Emission selectedEmission in this.dataGrid.SelectedItems)
+            foreach (Emission emission in this.dataGrid.SelectedItems)
             {
                 try
                 {
-                    Emission emission = selectedEmission;
                     String url = String.Empty;
 
                     // The quality strings are compared against the constants that LoadTypeDebit
@@ -299,10 +298,10 @@ namespace CanaillePlus
         {
             // Create SaveFileDialog
             SaveFileDialog saveFileDialog = new SaveFileDialog();
-            String inputFile = Settings.Default.DownloadPath;
-            if (Directory.Exists(inputFile))
+            String downloadPath = Settings.Default.DownloadPath;
+            if (Directory.Exists(downloadPath))
             {
-                saveFileDialog.InitialDirectory = inputFile;
+                saveFileDialog.InitialDirectory = downloadPath;
             }
 
             // Set default file name and filter for file extension
@@ -320,10 +319,10 @@ namespace CanaillePlus
         {
             // Create SaveFileDialog
             SaveFileDialog saveFileDialog = new SaveFileDialog();
-            String inputFile = Settings.Default.DownloadPath;
-            if (Directory.Exists(inputFile))
+            String downloadPath = Settings.Default.DownloadPath;
+            if (Directory.Exists(downloadPath))
             {
-                saveFileDialog.InitialDirectory = inputFile;
+                saveFileDialog.InitialDirectory = downloadPath;
             }
 
             // Set default file name and filter for file extension
@@ -661,7 +660,7 @@ namespace CanaillePlus
             // Entry 1 means the key is whatever the user typed into tbxRecherche.
             if (this.cbxEmissions.SelectedIndex == 1)
             {
-                result = this.tbxRecherche.Text.ToString();
+                result = this.tbxRecherche.Text;
             }
             else if (!string.IsNullOrEmpty(this.cbxEmissions.SelectedValue.ToString()))
             {
@@ -786,7 +785,6 @@ namespace CanaillePlus
             // CRLF starting from an empty clipboard. An empty URL is skipped unless the clipboard
             // is still empty.
             System.Windows.Clipboard.SetText(string.Empty);
-            ContextMenu s = (ContextMenu)sender;
             // Download from the context menu goes through the download button's handler: the same
             // quality selection, fallback rules and error display.
             if (e.Source == this.DOWNLOAD)
